@@ -40,6 +40,23 @@ namespace Intel.GALDETRO.Services.I2C
         {
         }
 
+        public void SetClock(int inKhz)
+        {
+            throw new NotSupportedException();
+        }
+
+        public int GetClock()
+        {
+            throw new NotSupportedException();
+        }
+
+        /// <summary>
+        /// Does nothing on this controller.
+        /// </summary>
+        public void _SetDelayAfterOffsetWrite(int timeInMilliSec)
+        {
+        }
+
 
         /// <summary>
         /// The controller is only configured by Open/Init, not here; the host link must be usable

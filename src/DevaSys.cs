@@ -691,6 +691,16 @@ namespace Intel.GALDETRO.Services.I2C
         public void Unlock()
         {
         }
+
+        public void SetClock(int inKhz)
+        {
+            throw new NotSupportedException();
+        }
+
+        public int GetClock()
+        {
+            throw new NotSupportedException();
+        }
         #endregion
 
         #region implementation of Ii2c Interface

@@ -217,11 +217,10 @@ namespace Intel.GALDETRO.Services.I2C
 
                 if (ftStatus == 0 && numHiSpeedDevices > 0)
                 {
+                    hiSpeedDeviceIndex = 0xFFFFFFFF;
                     // Look at each High-Speed Channel until the requested channel is found.
                     do
                     {
-                        // hiSpeedDeviceIndex is never reset, so a second Open after Close starts
-                        // from where the last scan stopped rather than from 0.
                         hiSpeedDeviceIndex++;
 
                         ftStatus = I2CWrapper.I2C_GetHiSpeedDeviceNameLocIDChannel(hiSpeedDeviceIndex,

@@ -62,8 +62,6 @@ namespace Intel.GALDETRO.Services.I2C
                     // message below.
                     if (_params.Length == 1)
                     {
-                        // A boxed FTDI_CHANNEL enum is not an int, so it fails this test and ends
-                        // in the exception below.
                         if (_params[0] is int)
                         {
                             connector = new FtdiDevice((int)_params[0]);
@@ -137,9 +135,7 @@ namespace Intel.GALDETRO.Services.I2C
             I2CInterface connector;
             try
             {
-                // The channel is boxed as FTDI_CHANNEL, not int, so the Ftdi case rejects it with
-                // an exception.
-                connector = OpenInterface(I2CDevice.Ftdi, channel);
+                connector = OpenInterface(I2CDevice.Ftdi, (int)channel);
 
             }
             catch (Exception e)

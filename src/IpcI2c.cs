@@ -273,29 +273,11 @@ namespace Intel.GALDETRO.Services.I2C
 
         public byte[] ReadBuffer(byte deviceAddress, byte offset, int size)
         {
-            ulong opId, unlockOpId;
-            byte[] returnValue = new byte[size];
             try
             {
                 byte[] wtData = new byte[1];
                 wtData[0] = offset;
-                IpcConnection.I2cAccessService.Lock(deviceId);
-                // Writing the offset sets the register pointer before the read in the same locked
-                // sequence. With options set to 1 no stop is sent between them, giving a repeated
-                // start.
-                IpcConnection.I2cAccessService.I2cRawWrite(deviceId, deviceAddress, wtData, wtData.Length, options);
-                //Read the values from the specified address from the i2c bus
-                opId = IpcConnection.I2cAccessService.I2cRawRead(deviceId, deviceAddress, size, options);
-                unlockOpId = IpcConnection.I2cAccessService.Unlock(deviceId);
-                IpcConnection.OperationReceiptService.Flush(unlockOpId);
-
-                // Read only after the flush, because the read receipt has no value until the
-                // queued operations run.
-                returnValue = IpcConnection.OperationReceiptService.GetValueAsRawBytes(opId);
-
-                IpcConnection.OperationReceiptService.Destroy(opId);
-                IpcConnection.OperationReceiptService.Destroy(unlockOpId);
-                return returnValue;
+                return ReadBuffer(deviceAddress, size, wtData);
             }
             catch (Exception e)
             {

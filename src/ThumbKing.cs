@@ -356,15 +356,9 @@ namespace Intel.GALDETRO.Services.I2C
             return TransferI2c(deviceAddress, wtBuffer, size);
         }
 
-        /// <summary>
-        /// size here counts bytes of wtBuffer to send, not bytes to read; the read is always 4
-        /// bytes.
-        /// </summary>
         public uint ReadUInt32(byte deviceAddress, int size, byte[] wtBuffer)
         {
-            byte[] arrTmp = new byte[size];
-            System.Buffer.BlockCopy(wtBuffer, 0, arrTmp, 0, size);
-            byte[] arr = TransferI2c(deviceAddress, arrTmp, 4);
+            byte[] arr = TransferI2c(deviceAddress, wtBuffer, size);
             return BitConverter.ToUInt32(arr, 0);
         }
 

@@ -44,8 +44,7 @@ namespace Intel.GALDETRO.Services.I2C
 
         public void Open()
         {
-            // Null is passed as the selector, so the stored deviceId never picks the interface.
-            i2cInterface = I2CInterfaceControl.GetI2cInterface(null);
+            i2cInterface = I2CInterfaceControl.GetI2cInterface(deviceId);
             if (i2cInterface != null)
             {
                 i2cInterface.Open();
@@ -290,17 +289,14 @@ namespace Intel.GALDETRO.Services.I2C
             }
         }
 
-        /// <summary>
-        /// size is ignored; all of data is sent after the offset.
-        /// </summary>
         public void Write(byte deviceAddress, byte offset, byte[] data, int size)
         {
-            byte[] arr = new byte[data.Length + 1];
+            byte[] arr = new byte[size + 1];
 
             if (i2cInterface != null)
             {
                 arr[0] = offset;
-                Buffer.BlockCopy(data, 0, arr, 1, data.Length);
+                Buffer.BlockCopy(data, 0, arr, 1, size);
                 i2cInterface.Write(deviceAddress, arr);
             }
             else

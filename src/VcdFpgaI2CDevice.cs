@@ -158,8 +158,7 @@ namespace Intel.GALDETRO.Services.I2C
                 }
                 else
                 {
-                    // In this path the length passed is 4 even though reg holds one byte.
-                    connector.WriteDeviceByOffset(reg, offset, (byte)(4), true);
+                    connector.WriteDeviceByOffset(reg, offset, (byte)(reg.Length), true);
                 }
 
             }

@@ -560,7 +560,7 @@ namespace Intel.GALDETRO.Services.I2C
             Exception lastError = null;
             try
             {
-                WriteDeviceByOffset(data, offset, 1);
+                WriteDeviceByOffset(data, offset, (byte)data.Length);
                 CheckBusReady();
                 cmd = BitsOperations.SetRegisterSubValue(cmd, ((I2C_baseAddreess | 1) & 0xFF), 24);
                 cmd = BitsOperations.SetRegisterSubValue(cmd, size, 0);

@@ -568,9 +568,7 @@ namespace Intel.GALDETRO.Services.I2C
             uint cmd = 0;
             try
             {
-                // The byte count is not placed in the command, so the IP's read length comes from
-                // the low bits left at 0, while size only limits how much is copied back.
-                cmd = cmd | (uint)((deviceAddress >> 1) << 20) | 0x80000000 | freqCommand;
+                cmd = cmd | (uint)((deviceAddress >> 1) << 20) | 0x80000000 | freqCommand|(uint)(size);
                 hif.HTwriteUint(baseAddress + unitBaseAddress + OFFSET_I2C_MST_CMD, cmd);
                 Start();
                 WaitStatusCheck(deviceAddress);
