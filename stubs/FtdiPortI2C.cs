@@ -74,11 +74,6 @@ namespace Intel.GALDETRO.Wrappers.FtdiWrapper
             get { return bus; }
         }
 
-        public int I2cClock
-        {
-            get { return clockInKhz; }
-        }
-
         #region Commands
         public void SendStart()
         {

@@ -78,33 +78,33 @@ namespace Intel.GALDETRO.Wrappers.FtdiWrapper
 
         public static uint I2C_InitDevice(IntPtr handle, uint clockDivisor)
         {
-            return Bus(handle) == null ? FTC_INVALID_HANDLE : FTC_SUCCESS;
+            return HandleStatus(handle);
         }
 
         public static uint I2C_TurnOffDivideByFiveClockingHiSpeedDevice(IntPtr handle)
         {
-            return I2C_InitDevice(handle, 0);
+            return HandleStatus(handle);
         }
 
         public static uint I2C_SetClock(IntPtr handle, uint clockDivisor, ref uint actualClockFrequencyInHz)
         {
             actualClockFrequencyInHz = 60000000 / ((1 + clockDivisor) * 2);
-            return I2C_InitDevice(handle, clockDivisor);
+            return HandleStatus(handle);
         }
 
         public static uint I2C_SetLoopback(IntPtr handle, bool loopbackState)
         {
-            return I2C_InitDevice(handle, 0);
+            return HandleStatus(handle);
         }
 
         public static uint I2C_SetMode(IntPtr handle, uint communicationsMode)
         {
-            return I2C_InitDevice(handle, 0);
+            return HandleStatus(handle);
         }
 
         public static uint I2C_Close(IntPtr handle)
         {
-            return I2C_InitDevice(handle, 0);
+            return HandleStatus(handle);
         }
 
         /// <summary>
@@ -165,6 +165,11 @@ namespace Intel.GALDETRO.Wrappers.FtdiWrapper
         }
 
         #region Private Methods
+        private static uint HandleStatus(IntPtr handle)
+        {
+            return Bus(handle) == null ? FTC_INVALID_HANDLE : FTC_SUCCESS;
+        }
+
         private static SimulatedI2CBus Bus(IntPtr handle)
         {
             long index = handle.ToInt64() - 1;

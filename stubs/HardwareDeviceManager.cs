@@ -66,7 +66,7 @@ namespace Intel.GALDETRO.Hardware.HardwareDeviceManager
 
     public static class HardwareDeviceManagerInterfaceControl
     {
-        public const string DeviceId = "TK-SIM-0001";
+        private const string DeviceId = "TK-SIM-0001";
         private static HardwareDeviceManager manager = new HardwareDeviceManager();
 
         /// <summary>

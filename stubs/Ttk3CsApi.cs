@@ -42,7 +42,7 @@ namespace TTK3_CsApi
             Id = id;
         }
 
-        public string Id { get; private set; }
+        internal string Id { get; private set; }
 
         /// <summary>
         /// The kit's bus, so that a caller can place a device on it.
