@@ -232,7 +232,7 @@ namespace Intel.GALDETRO.Services.I2C
                             hiSpeedChannel = System.Text.Encoding.ASCII.GetString(byteHiSpeedDeviceChannel);
                             // The channel name is cut at the first NUL. If the 5-byte buffer has
                             // no NUL, IndexOf returns -1 and Substring throws.
-                            hiSpeedChannel = hiSpeedChannel.Substring(0, hiSpeedChannel.IndexOf("\0"));
+                            hiSpeedChannel = hiSpeedChannel.Substring(0, hiSpeedChannel.IndexOf('\0'));
                         }
 
                     } while ((ftStatus == 0) &&
@@ -243,7 +243,7 @@ namespace Intel.GALDETRO.Services.I2C
                     hiSpeedDeviceName = System.Text.Encoding.ASCII.GetString(byteHiSpeedDeviceName);
                     // The name of the last device queried is used, even if the loop ended without
                     // a match.
-                    hiSpeedDeviceName = hiSpeedDeviceName.Substring(0, hiSpeedDeviceName.IndexOf("\0"));
+                    hiSpeedDeviceName = hiSpeedDeviceName.Substring(0, hiSpeedDeviceName.IndexOf('\0'));
 
                     if (I2CWrapper.I2C_OpenHiSpeedDevice(hiSpeedDeviceName, locationID, hiSpeedChannel, ref ftHandle) != 0)
                     {
@@ -715,7 +715,7 @@ namespace Intel.GALDETRO.Services.I2C
             {
                 ftStatus = I2CWrapper.I2C_GetErrorCodeString("EN", ftStatus, byteErrorMessage, MAX_NUM_ERROR_MESSAGE_CHARS);
                 errorMessage += System.Text.Encoding.ASCII.GetString(byteErrorMessage);
-                errorMessage = errorMessage.Substring(0, errorMessage.IndexOf("\0"));
+                errorMessage = errorMessage.Substring(0, errorMessage.IndexOf('\0'));
                 return errorMessage;
             }
             catch (Exception ex)

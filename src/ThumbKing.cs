@@ -116,6 +116,9 @@ namespace Intel.GALDETRO.Services.I2C
 
                     if (!portb.SendByteAndCheckACK(addrR))
                     {
+                        portb.SendStop();
+                        portb.SendStop();
+                        portb.SendCommandToDevice();
                         retArr = null;
                         throw new Exception("Read command failed. TransferI2c function");
                     }

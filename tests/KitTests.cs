@@ -57,6 +57,9 @@ namespace I2C.Tests
                 Assert.Throws<Exception>(() => I2CInterfaceFactory.OpenInterfaceThumbKing("TK-NONE")).Message);
             I2CInterface thumbKing = I2CInterfaceFactory.OpenInterfaceThumbKing();
             Assert.Throws<Exception>(() => thumbKing.Write(Absent, 0, (byte)1));
+            thumbKing.Write(Memory, 0xD0, new byte[] { 0x21, 0x22 });
+            Assert.Throws<Exception>(() => thumbKing.ReadBuffer(Absent, 2));
+            Assert.Equal(new byte[] { 0x21, 0x22 }, thumbKing.ReadBuffer(Memory, 0xD0, 2));
             thumbKing.Close();
 
             Assert.Equal("Call 'Open' function prior to 'ReadByte' in TTK3 I2C 'Ttk3Device'",
