@@ -58,7 +58,6 @@ namespace Intel.GALDETRO.Wrappers.FtdiWrapper
         private List<KeyValuePair<Command, byte>> queued = new List<KeyValuePair<Command, byte>>();
         private object sync = new object();
         private bool busy;
-        private int clockInKhz = 100;
         #endregion
 
         public FtdiDeviceHandler DeviceHandler
@@ -174,9 +173,11 @@ namespace Intel.GALDETRO.Wrappers.FtdiWrapper
             }
         }
 
+        /// <summary>
+        /// The simulated bus has no timing, so the clock is not kept.
+        /// </summary>
         public void SetI2cClock(int inKhz)
         {
-            clockInKhz = inKhz;
         }
         #endregion
 
