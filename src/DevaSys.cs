@@ -307,16 +307,16 @@ namespace Intel.GALDETRO.Services.I2C
         }
 
         /// <summary>
-        /// Buffer.BlockCopy needs an array of primitives and counts in bytes. data.Length counts
-        /// elements, so only byte arrays come out whole.
+        /// Buffer.BlockCopy needs an array of primitives; all of its bytes are sent, in machine
+        /// order.
         /// </summary>
         public void Write(Byte deviceAddress, Byte offset, Array data)
         {
-            byte[] tmpBuf = new byte[data.Length + 1];
+            byte[] tmpBuf = new byte[Buffer.ByteLength(data) + 1];
             tmpBuf[0] = offset;
             try
             {
-                Buffer.BlockCopy(data, 0, tmpBuf, 1, data.Length);
+                Buffer.BlockCopy(data, 0, tmpBuf, 1, Buffer.ByteLength(data));
                 _hif.WriteBuffer(tmpBuf, tmpBuf.Length, deviceAddress);
             }
             catch (Exception exp)
@@ -496,7 +496,8 @@ namespace Intel.GALDETRO.Services.I2C
 
         /// <summary>
         /// The offset write ends with a stop only when doStopAfterOffsetWrite is set. Stop is then
-        /// turned back on before the read, so later transfers end normally.
+        /// turned back on before the read, or when the offset write fails, so later transfers end
+        /// normally.
         /// </summary>
         public Byte[] ReadBuffer(Byte deviceAddress, Byte offset, int size, bool doStopAfterOffsetWrite)
         {
@@ -509,6 +510,7 @@ namespace Intel.GALDETRO.Services.I2C
             }
             catch (Exception exp)
             {
+                DoStop = true;
                 throw exp;
             }
         }
@@ -547,7 +549,7 @@ namespace Intel.GALDETRO.Services.I2C
 
         /// <summary>
         /// Set SetDelayAdterOffsetWrite to a nonzero value for a wait in milliseconds between the
-        /// write and the read. It is not reset after an exception, so DoStop may stay false.
+        /// write and the read. DoStop is turned back on after an exception too.
         /// </summary>
         public Byte[] ReadBuffer(Byte deviceAddress, int size, Byte[] wtBuffer, bool doStopAfterOffsetWrite)
         {
@@ -565,6 +567,7 @@ namespace Intel.GALDETRO.Services.I2C
             }
             catch (Exception exp)
             {
+                DoStop = true;
                 throw exp;
             }
         }

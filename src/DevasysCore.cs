@@ -97,7 +97,7 @@ namespace Intel.GALDETRO.Services.I2C
         {
             deviceNumer = 0;
             _serial = new StringBuilder();
-            _debugMsg = new StringBuilder();
+            _debugMsg = new StringBuilder(256);
 
             doStop = true;
             // DllImport binds on the first call, so checking the fixed path here reports a missing

@@ -236,8 +236,8 @@ namespace Intel.GALDETRO.Services.I2C
                         }
 
                     } while ((ftStatus == 0) &&
-                            ((hiSpeedDeviceIndex < numHiSpeedDevices) && (hiSpeedChannel != null && hiSpeedChannel.Trim().ToLower() != this.ftdiChannel.Trim().ToLower())
-                            && this.hiSpeedDeviceIndex != this.devNumber));
+                            ((hiSpeedDeviceIndex < numHiSpeedDevices) && ((hiSpeedChannel != null && hiSpeedChannel.Trim().ToLower() != this.ftdiChannel.Trim().ToLower())
+                            || this.hiSpeedDeviceIndex != this.devNumber)));
 
                     // Save the device name so we don't need another list command and so we know we have a valid name.
                     hiSpeedDeviceName = System.Text.Encoding.ASCII.GetString(byteHiSpeedDeviceName);
@@ -255,6 +255,7 @@ namespace Intel.GALDETRO.Services.I2C
                         // 299 is passed as the clock divisor here and to I2C_SetClock below.
                         if (I2CWrapper.I2C_InitDevice(ftHandle, 299) != 0)
                         {
+                            Close();
                             throw new Exception("Can not Init FTDI device!");
                         }
                     }

@@ -45,13 +45,14 @@ namespace Intel.GALDETRO.Services.I2C
                 connector.SendStop(false);
                 dataReceived = connector.ReadBuffer((byte)240, 5, configData);
                 // STOP must be switched back on, or every later transfer on this connector would
-                // also leave the bus open. An exception in ReadBuffer skips this.
+                // also leave the bus open; the catch below does it when ReadBuffer throws.
                 connector.SendStop(true);
                 Buffer.BlockCopy(dataReceived, 1, data, 0, data.Length);
                 return data;
             }
             catch (Exception ex)
             {
+                connector.SendStop(true);
                 throw ex;
             }
         }
@@ -76,6 +77,7 @@ namespace Intel.GALDETRO.Services.I2C
             }
             catch (Exception ex)
             {
+                connector.SendStop(true);
                 throw ex;
             }
         }

@@ -220,6 +220,7 @@ namespace Intel.GALDETRO.Services.I2C
                 IpcConnection.OperationReceiptService.Flush(unlockOpId);
 
                 IpcConnection.OperationReceiptService.Destroy(opId);
+                IpcConnection.OperationReceiptService.Destroy(unlockOpId);
             }
             catch (Exception e)
             {
@@ -329,7 +330,7 @@ namespace Intel.GALDETRO.Services.I2C
             {
                 //Read the values from the specified address from the i2c bus
                 IpcConnection.I2cAccessService.Lock(deviceId);
-                IpcConnection.I2cAccessService.I2cRawWrite(deviceId, deviceAddress, wtBuffer, wtBuffer.Length, options);
+                ulong writeOpId = IpcConnection.I2cAccessService.I2cRawWrite(deviceId, deviceAddress, wtBuffer, wtBuffer.Length, options);
                 ulong opId = IpcConnection.I2cAccessService.I2cRawRead(deviceId, deviceAddress, size, options);
                 ulong unlockOpId = IpcConnection.I2cAccessService.Unlock(deviceId);
                 IpcConnection.OperationReceiptService.Flush(unlockOpId);
@@ -338,6 +339,7 @@ namespace Intel.GALDETRO.Services.I2C
 
                 IpcConnection.OperationReceiptService.Destroy(opId);
                 IpcConnection.OperationReceiptService.Destroy(unlockOpId);
+                IpcConnection.OperationReceiptService.Destroy(writeOpId);
                 // The first returned byte is a status byte; zero means the target did not
                 // acknowledge.
                 if (returnValue != null && returnValue[0] == 0)
@@ -412,6 +414,7 @@ namespace Intel.GALDETRO.Services.I2C
 
                 byte[] returnValue = IpcConnection.OperationReceiptService.GetValueAsRawBytes(opId);
                 IpcConnection.OperationReceiptService.Destroy(opId);
+                IpcConnection.OperationReceiptService.Destroy(unlockOpId);
                 if (returnValue != null && returnValue[0] == 0)
                 {
                     throw new Exception(String.Format("NACK reviced from the slave device. Address:{0:x2}", deviceAddress));

@@ -144,9 +144,8 @@ namespace Intel.GALDETRO.Services.I2C
                 // read, loop is 4 and arr holds 8 bytes, with data at index 4.
                 byte[] arr = new byte[loop + length];
                 portb.DeviceHandler.Read(ref arr, loop + (uint)(length), ref temp);
-                // Only a zero byte count is treated as a failure; a short reply is not detected
-                // here.
-                if (temp == 0)
+                // A reply shorter than the status bytes and data asked for is a failure.
+                if (temp < loop + length)
                 {
                     throw new Exception("Read command failed. TransferI2c function");
                 }

@@ -14,6 +14,8 @@ namespace I2C.Tests
             I2CInterface second = I2CInterfaceFactory.OpenInterface(I2CDevice.DeVaSys, 1);
 
             Exercise(first);
+            first.Write(Memory, 0x60, new UInt32[] { 0x44332211, 0x88776655 });
+            Assert.Equal(new byte[] { 0x11, 0x22, 0x33, 0x44, 0x55, 0x66, 0x77, 0x88 }, first.ReadBuffer(Memory, 0x60, 8));
             first.Write(Memory, 0x50, new byte[] { 1, 2, 3 });
             second.Write(Memory, 0x50, new byte[] { 9, 9, 9 });
             Assert.Equal(new byte[] { 1, 2, 3 }, first.ReadBuffer(Memory, 0x50, 3, false));
@@ -48,11 +50,19 @@ namespace I2C.Tests
         [Fact]
         public void ReportsErrors()
         {
-            I2CInterface connector = I2CInterfaceFactory.OpenInterfaceDevaSys(0);
+            DevaSys connector = (DevaSys)I2CInterfaceFactory.OpenInterfaceDevaSys(0);
             Assert.Equal("Tx error. Address: 0x50 NAK at 0x50",
                 Assert.Throws<Exception>(() => connector.Write(Absent, 0, (byte)1)).Message);
             Assert.Equal("Rx error. Address: 0x51 NAK at 0x51",
                 Assert.Throws<Exception>(() => connector.ReadBuffer(Absent, 1)).Message);
+            // An offset write without a stop that fails leaves the stop on for later transfers.
+            foreach (Action read in new Action[] { () => connector.ReadBuffer(Absent, 0, 1, false),
+                                                   () => connector.ReadBuffer(Absent, 1, new byte[] { 0 }, false) })
+            {
+                Assert.Throws<Exception>(read);
+                connector.Write(Memory, 0);
+                Assert.Equal(I2C_TRANS_TYPE.I2C_TRANS_NOADR, connector.DeVaSysCore.TransType);
+            }
             connector.Close();
 
             Assert.Equal("Can not find connected DevaSys device!",

@@ -84,6 +84,16 @@ namespace I2C.Tests
 
             connector.ReadBuffer(Memory, 0x78, 4);
             Assert.Equal(0u, ip.HTreadUint(0x10) & 0x1000);
+
+            // A block read that fails, here on an adapter not opened yet, turns the stop back on.
+            DevaSys unopened = new DevaSys(new DevasysCore(0));
+            foreach (Action read in new Action[] { () => HBDevicesAccess.SMBUS_DwordReadBlockMode(unopened, null, Memory, 0x78),
+                                                   () => HBDevicesAccess.SMBUS_DwordReadBlockMode(unopened, null, Memory, 0x78, true) })
+            {
+                Assert.Throws<Exception>(read);
+                Assert.Throws<Exception>(() => unopened.Write(Memory, 0x78));
+                Assert.Equal(I2C_TRANS_TYPE.I2C_TRANS_NOADR, unopened.DeVaSysCore.TransType);
+            }
         }
 
         [Fact]
