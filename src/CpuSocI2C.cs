@@ -148,7 +148,7 @@ namespace Intel.GALDETRO.Services.I2C
             int localPort0MasterModeSpeedOffset = 0x1;
             uint regVal = (uint)((hif.HTreadUint(serialBusCtlAddres) & ~masterModeSpeedMask)
                 | ((Convert.ToUInt32(speed) << localPort0MasterModeSpeedOffset) & masterModeSpeedMask));
-            hif.HTwriteUint(serialBusCtlAddres, Convert.ToUInt32(regVal));
+            hif.HTwriteUint(serialBusCtlAddres, regVal);
         }
 
         /// <summary>
@@ -263,7 +263,7 @@ namespace Intel.GALDETRO.Services.I2C
         {
             try
             {
-                hif.HTwriteUint(serialBusCtlAddres + IC_TAR, (uint)deviceAddress);
+                hif.HTwriteUint(serialBusCtlAddres + IC_TAR, deviceAddress);
                 foreach (byte b in wtData)
                 {
                     hif.HTwriteUint(serialBusCtlAddres + IC_DATA_CMD, b); 
@@ -492,7 +492,7 @@ namespace Intel.GALDETRO.Services.I2C
                 Byte[] rdData = new Byte[size];
                 Byte[] rdData1 = new Byte[size];
 
-                hif.HTwriteUint(serialBusCtlAddres + IC_TAR, (uint)deviceAddress);
+                hif.HTwriteUint(serialBusCtlAddres + IC_TAR, deviceAddress);
 
                 for (int i = 0; i < size; i++)
                 {

@@ -314,7 +314,7 @@ namespace Intel.GALDETRO.Services.I2C
 
             try
             {
-                Write(deviceAddress, (byte[])writeData);
+                Write(deviceAddress, writeData);
             }
             catch (Exception ex)
             {
@@ -350,7 +350,7 @@ namespace Intel.GALDETRO.Services.I2C
             Buffer.BlockCopy(dataSequence, 0, writeData, 1, dataSequence.Length);
             try
             {
-                Write(deviceAddress, (byte[])writeData);
+                Write(deviceAddress, writeData);
             }
             catch (Exception ex)
             {
@@ -365,7 +365,7 @@ namespace Intel.GALDETRO.Services.I2C
             writeData[1] = data;
             try
             {
-                Write(deviceAddress, (byte[])writeData);
+                Write(deviceAddress, writeData);
             }
             catch (Exception ex)
             {
@@ -402,7 +402,7 @@ namespace Intel.GALDETRO.Services.I2C
                 // Write sequence
                 this.pageWriteData.NumPages = 0;
                 this.pageWriteData.NumBytesPerPage = 0;
-                ftStatus = I2CWrapper.I2C_Write(ftHandle, writeControlBuffer, 1, true, 10, this.doStop, (UInt32)(2), wtData, (uint)wtData.Length, true, 10, ref this.pageWriteData);
+                ftStatus = I2CWrapper.I2C_Write(ftHandle, writeControlBuffer, 1, true, 10, this.doStop, 2, wtData, (uint)wtData.Length, true, 10, ref this.pageWriteData);
                 if (ftStatus != 0)
                 {
                     throw new Exception(String.Format("FTDI Tx: Address {0:x2} , {1}", deviceAddress, GetErrorCodeString(ftStatus)));
@@ -420,7 +420,7 @@ namespace Intel.GALDETRO.Services.I2C
             Buffer.BlockCopy(wtData, 0, writeBuffer, 0, size);
             try
             {
-                Write(deviceAddress, (byte[])writeBuffer);
+                Write(deviceAddress, writeBuffer);
             }
             catch (Exception ex)
             {
@@ -442,7 +442,7 @@ namespace Intel.GALDETRO.Services.I2C
             Buffer.BlockCopy(dataSequence, 0, writeData, 2, dataSequence.Length);
             try
             {
-                Write(deviceAddress, (byte[])writeData);
+                Write(deviceAddress, writeData);
             }
             catch (Exception ex)
             {
@@ -456,7 +456,7 @@ namespace Intel.GALDETRO.Services.I2C
             writeData[0] = data;
             try
             {
-                Write(deviceAddress, (byte[])writeData);
+                Write(deviceAddress, writeData);
             }
             catch (Exception ex)
             {

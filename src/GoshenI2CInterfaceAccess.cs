@@ -298,7 +298,7 @@ namespace Intel.GALDETRO.Services.I2C
                     // Math.Pow gives a double; for i from 0 to 31 the cast to uint is exact.
                     bitMask = (uint)(Math.Pow(2, i)) | bitMask;
                 }
-                return (uint)(data & bitMask);
+                return data & bitMask;
 
             }
             catch (Exception ex)
@@ -324,7 +324,7 @@ namespace Intel.GALDETRO.Services.I2C
                     bitMask = (uint)(Math.Pow(2, i)) | bitMask;
                 }
 
-                return (uint)(data & bitMask);
+                return data & bitMask;
             }
             catch (Exception ex)
             {

@@ -40,8 +40,8 @@ namespace Intel.GALDETRO.Services.I2C
                 byte[] data = new byte[4];
                 byte[] configData = new byte[3];
                 configData[0] = ((byte)(deviceBaseAddress | 1)); // Device address and "read" first bit
-                configData[1] = ((byte)(1)); // Size of Rd
-                configData[2] = ((byte)(offset));
+                configData[1] = 1; // Size of Rd
+                configData[2] = offset;
                 connector.SendStop(false);
                 dataReceived = connector.ReadBuffer((byte)240, 5, configData);
                 // STOP must be switched back on, or every later transfer on this connector would
@@ -65,8 +65,8 @@ namespace Intel.GALDETRO.Services.I2C
                 byte[] data = new byte[4];
                 byte[] configData = new byte[3];
                 configData[0] = ((byte)(deviceBaseAddress | 1)); // Device address and "read" first bit
-                configData[1] = ((byte)(1)); // Size of Rd
-                configData[2] = ((byte)(offset));
+                configData[1] = 1; // Size of Rd
+                configData[2] = offset;
                 connector.SendStop(false);
                 dataReceived = connector.ReadBuffer((byte)240, 5, configData);
                 connector.SendStop(true);
@@ -91,7 +91,7 @@ namespace Intel.GALDETRO.Services.I2C
             try
             {
                 byte[] dataToSend = new byte[size + 2];
-                dataToSend[1] = ((byte)(offset));
+                dataToSend[1] = offset;
                 dataToSend[0] = ((byte)(size));
                 Buffer.BlockCopy(data, 0, dataToSend, 2, size);
                 connector.Write((byte)240, (byte)deviceBaseAddress, dataToSend);

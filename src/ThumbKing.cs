@@ -60,7 +60,7 @@ namespace Intel.GALDETRO.Services.I2C
                 byte[] retArr = new byte[length];
                 // The address is taken as already shifted, with bit 0 clear for write; bit 0 is
                 // set to form the read address, so 0xA0 writes and 0xA1 reads.
-                byte addrW = (byte)addr;
+                byte addrW = addr;
                 byte addrR = (byte)(addr | 0x01);
                 uint loop = 0;
                 uint bytes = 0;

@@ -133,7 +133,7 @@ namespace Intel.GALDETRO.Services.I2C
                 {
                     // Converter's byte order may differ from BitConverter's, so this overload and
                     // the command form below can send bytes in a different order.
-                    connector.WriteDeviceByOffset(dataArr, (byte)offset, (byte)(4), true );
+                    connector.WriteDeviceByOffset(dataArr, offset, 4, true );
                 }
             }
             catch (Exception ex)
@@ -181,7 +181,7 @@ namespace Intel.GALDETRO.Services.I2C
                 else
                 {
                     // In this path the offset goes alone with a data length of 0.
-                    connector.WriteDeviceByOffset(arr, offset, (byte)(0), true);
+                    connector.WriteDeviceByOffset(arr, offset, 0, true);
                 }
 
             }

@@ -205,7 +205,7 @@ namespace Intel.GALDETRO.Services.I2C
                 {
                     // Expects at least 4 bytes back, which are decoded with the platform byte
                     // order, little endian on .NET Framework.
-                    regVal = BitConverter.ToUInt32(DirectReadI2CFpgaRegister((byte)address, 4), 0);
+                    regVal = BitConverter.ToUInt32(DirectReadI2CFpgaRegister(address, 4), 0);
                 }
                 else
                 {
@@ -376,7 +376,7 @@ namespace Intel.GALDETRO.Services.I2C
             try
             {
                 Byte[] totalData = new Byte[data.Length + 1];
-                totalData[0] = (byte)offset;
+                totalData[0] = offset;
 
                 System.Buffer.BlockCopy(data, 0, totalData, 1, data.Length);
                 // Packs the offset and data into 32-bit words written to consecutive write data
@@ -436,7 +436,7 @@ namespace Intel.GALDETRO.Services.I2C
             {
                 Byte[] totalData = new Byte[size];
 
-                System.Buffer.BlockCopy(data, 0, totalData, 0, (int)size);
+                System.Buffer.BlockCopy(data, 0, totalData, 0, size);
                 UInt32[] data2writeUInt32 = Converter.ByteArrayToUin32Array(totalData);
                 for (int i = 0; i < data2writeUInt32.Length; i++)
                 {
@@ -445,12 +445,12 @@ namespace Intel.GALDETRO.Services.I2C
                 }
                 CheckBusReady();
                 cmd = BitsOperations.SetRegisterSubValue(cmd, I2C_baseAddreess & 0xFF, 24);
-                cmd = BitsOperations.SetRegisterSubValue(cmd, (uint)size, 0);
+                cmd = BitsOperations.SetRegisterSubValue(cmd, size, 0);
                 if (sendCmd)
                 {
                     // Puts the command byte in bits 23..16 and sets bit 15 as its flag. Without
                     // sendCmd, bit 15 is cleared explicitly.
-                    cmd = BitsOperations.SetRegisterSubValue(cmd, (uint)command, 16);
+                    cmd = BitsOperations.SetRegisterSubValue(cmd, command, 16);
                     cmd = BitsOperations.SetRegisterSubValue(cmd, 1, 15);
                 }
                 else
@@ -512,7 +512,7 @@ namespace Intel.GALDETRO.Services.I2C
                 // The command value is slave address * 0x1000000, plus offsetSize, plus size &
                 // 0xF. The two counts are added, not OR'ed, so the low field holds the total
                 // number of bytes sent.
-                WriteRegister(I2C_Cmd, ((uint)(((I2C_baseAddreess & 0xFF) * 0x1000000) + offsetSize) + (uint)(size & 0xF)));
+                WriteRegister(I2C_Cmd, ((I2C_baseAddreess & 0xFF) * 0x1000000) + offsetSize + (uint)(size & 0xF));
 
                 for (retry = 0; retry < maxRetries; retry++)
                 {
@@ -526,7 +526,7 @@ namespace Intel.GALDETRO.Services.I2C
                         // This retry rewrites both the data word and the command, unlike the
                         // buffer writes.
                         WriteRegister(this.I2C_Data_Write, tmpCommand);
-                        WriteRegister(I2C_Cmd, ((uint)(((I2C_baseAddreess & 0xFF) * 0x1000000) + offsetSize) + (uint)(size & 0xF)));
+                        WriteRegister(I2C_Cmd, ((I2C_baseAddreess & 0xFF) * 0x1000000) + offsetSize + (uint)(size & 0xF));
                         lastError = ex;
                     }
                 }
@@ -616,9 +616,9 @@ namespace Intel.GALDETRO.Services.I2C
                 WriteRegister(I2C_Data_Write, offset & 0xFFFF);
                 // The offset write is issued without checking the bus beforehand. CheckBusReady
                 // afterwards only waits for it to finish, and its status is never checked.
-                WriteRegister(I2C_Cmd, ((I2C_baseAddreess & 0xFF) * 0x1000000) + (uint)offsetSize);
+                WriteRegister(I2C_Cmd, ((I2C_baseAddreess & 0xFF) * 0x1000000) + offsetSize);
                 CheckBusReady();
-                WriteRegister(I2C_Cmd, (uint)((uint)(((I2C_baseAddreess + 1) & 0xFF) * 0x1000000) + (uint)(size & 0xF)));
+                WriteRegister(I2C_Cmd, (((I2C_baseAddreess + 1) & 0xFF) * 0x1000000) + (uint)(size & 0xF));
                 for (retry = 0; retry < maxRetries; retry++)
                 {
                     try
@@ -628,7 +628,7 @@ namespace Intel.GALDETRO.Services.I2C
                     }
                     catch (Exception ex)
                     {
-                        WriteRegister(I2C_Cmd, (uint)((uint)(((I2C_baseAddreess + 1) & 0xFF) * 0x1000000) + (uint)(size & 0xF)));
+                        WriteRegister(I2C_Cmd, (((I2C_baseAddreess + 1) & 0xFF) * 0x1000000) + (uint)(size & 0xF));
                         lastError = ex;
                     }
                 }

@@ -236,8 +236,8 @@ namespace Intel.GALDETRO.Services.I2C
                uint maxBuffers = hif.HTreadUint(baseAddress + unitBaseAddress + OFFSET_I2C_PARAMS);
                // Bits 15..11 hold the pre-write buffer size and bits 10..0 hold the data buffer
                // size. Neither limit is enforced by the writes below.
-               this.maxPreWriteDataBuffer =(uint)(( maxBuffers & 0xF800) >> 11);
-               this.maxWriteDataBuffer =(uint)(maxBuffers & 0x7FF);   
+               this.maxPreWriteDataBuffer =(maxBuffers & 0xF800) >> 11;
+               this.maxWriteDataBuffer =maxBuffers & 0x7FF;   
             }
             catch (Exception e)
             {
@@ -513,7 +513,7 @@ namespace Intel.GALDETRO.Services.I2C
                 // same transaction before a repeated start.
                 if (doStop)
                 {
-                    Write(deviceAddress, (byte[])wtBuffer);
+                    Write(deviceAddress, wtBuffer);
                     // Bit 31 marks the command as a read.
                     cmd = cmd | (uint)((deviceAddress >> 1) << 20) | 0x80000000 | freqCommand|(uint)(size);
                 }
