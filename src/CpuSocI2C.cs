@@ -346,7 +346,6 @@ namespace Intel.GALDETRO.Services.I2C
             {
                 byte[] wrBuf = { offset };
                 Byte[] rdBuf = new Byte[size];
-                Byte[] rdWriteByteArray = new Byte[size];
                 Write(deviceAddress, wrBuf);
                 for (int i = 0; i < size; i++)
                 {
@@ -354,8 +353,7 @@ namespace Intel.GALDETRO.Services.I2C
                     rdBuf[i] = hif.HTreadByte(serialBusCtlAddres + IC_DATA_CMD);
                 }
 
-                Buffer.BlockCopy(rdBuf, 0, rdWriteByteArray, 0, size);
-                return rdWriteByteArray;
+                return rdBuf;
             }
             catch (Exception exp)
             {
@@ -418,7 +416,6 @@ namespace Intel.GALDETRO.Services.I2C
                 Write(deviceAddress, wtBuffer);
 
                 Byte[] rdData = new Byte[size];
-                Byte[] rdData1 = new Byte[size];
 
                 for (int i = 0; i < size; i++)
                 {
@@ -426,8 +423,7 @@ namespace Intel.GALDETRO.Services.I2C
                     rdData[i] = (byte)(hif.HTreadUint(serialBusCtlAddres + IC_DATA_CMD) & 0xFF);
                 }
 
-                Buffer.BlockCopy(rdData, 0, rdData1, 0, size);
-                return rdData1;
+                return rdData;
             }
 
             catch (Exception exp)
@@ -490,7 +486,6 @@ namespace Intel.GALDETRO.Services.I2C
             try
             {
                 Byte[] rdData = new Byte[size];
-                Byte[] rdData1 = new Byte[size];
 
                 hif.HTwriteUint(serialBusCtlAddres + IC_TAR, deviceAddress);
 
@@ -500,8 +495,7 @@ namespace Intel.GALDETRO.Services.I2C
                     rdData[i] = (byte)(hif.HTreadUint((serialBusCtlAddres + IC_DATA_CMD)) & 0xFF);
                 }
 
-                Buffer.BlockCopy(rdData, 0, rdData1, 0, size);
-                return rdData1;
+                return rdData;
             }
             catch (Exception exp)
             {

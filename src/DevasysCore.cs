@@ -308,8 +308,7 @@ namespace Intel.GALDETRO.Services.I2C
                     CheckError(true);
                 }
 
-                byte[] ret = new byte[size];
-                ret = theTrans.Data;
+                byte[] ret = theTrans.Data;
                 Array.Resize(ref ret, transStatus);
                 return ret;
                 

@@ -498,7 +498,6 @@ namespace Intel.GALDETRO.Services.I2C
         {
             byte[] readData;
             byte[] data = new byte[4];
-            UInt32 value;
             try
             {
                 // Validating that the size specifide is supported
@@ -509,14 +508,12 @@ namespace Intel.GALDETRO.Services.I2C
                 readData = ReadBuffer(deviceAddress, offset, size);
                 if (size == 4)
                 {
-                    value = BitConverter.ToUInt32(readData, 0);
-                    return value;
+                    return BitConverter.ToUInt32(readData, 0);
                 }
                 else
                 {
                     Buffer.BlockCopy(readData, 0, data, 0, size);
-                    value = BitConverter.ToUInt32(data, 0);
-                    return value;
+                    return BitConverter.ToUInt32(data, 0);
                 }
             }
             catch (Exception ex)
@@ -529,7 +526,6 @@ namespace Intel.GALDETRO.Services.I2C
         {
             byte[] readData;
             byte[] data = new byte[4];
-            UInt32 value;
             try
             {
                 // Validating that the size specifide is supported
@@ -540,14 +536,12 @@ namespace Intel.GALDETRO.Services.I2C
                 readData = ReadBuffer(deviceAddress, size);
                 if (size == 4)
                 {
-                    value = BitConverter.ToUInt32(readData, 0);
-                    return value;
+                    return BitConverter.ToUInt32(readData, 0);
                 }
                 else
                 {
                     Buffer.BlockCopy(readData, 0, data, 0, size);
-                    value = BitConverter.ToUInt32(data, 0);
-                    return value;
+                    return BitConverter.ToUInt32(data, 0);
                 }
             }
             catch (Exception ex)
@@ -584,7 +578,6 @@ namespace Intel.GALDETRO.Services.I2C
         {
             byte[] readData;
             byte[] data = new byte[4];
-            UInt32 value;
             try
             {
                 // Validating that the size specifide is supported
@@ -595,14 +588,12 @@ namespace Intel.GALDETRO.Services.I2C
                 readData = ReadBuffer(deviceAddress, size, wtBuffer);
                 if (size == 4)
                 {
-                    value = BitConverter.ToUInt32(readData, 0);
-                    return value;
+                    return BitConverter.ToUInt32(readData, 0);
                 }
                 else
                 {
                     Buffer.BlockCopy(readData, 0, data, 0, size);
-                    value = BitConverter.ToUInt32(data, 0);
-                    return value;
+                    return BitConverter.ToUInt32(data, 0);
                 }
             }
             catch (Exception ex)
@@ -619,7 +610,6 @@ namespace Intel.GALDETRO.Services.I2C
         {
             byte[] readData = new byte[size];
             byte[] data = new byte[4];
-            UInt32 value;
 
             try
             {
@@ -633,14 +623,12 @@ namespace Intel.GALDETRO.Services.I2C
                 }
                 if (readData.Length == 4)
                 {
-                    value = BitConverter.ToUInt32(readData, 0);
-                    return value;
+                    return BitConverter.ToUInt32(readData, 0);
                 }
                 else
                 {
                     Buffer.BlockCopy(readData, 0, data, 0, readData.Length);
-                    value = BitConverter.ToUInt32(data, 0);
-                    return value;
+                    return BitConverter.ToUInt32(data, 0);
                 }
             }
             catch (Exception ex)

@@ -108,9 +108,8 @@ namespace Intel.GALDETRO.Services.I2C
         {
             try
             {
-                uint registerNumericalValue = registerAddress;
                 connector.Write(McuBaseAddress, FPGABaseAddress, I2CHostDataWr, data);
-                connector.Write(McuBaseAddress, FPGABaseAddress, I2CHostAddress, registerNumericalValue);
+                connector.Write(McuBaseAddress, FPGABaseAddress, I2CHostAddress, registerAddress);
             }
             catch (Exception ex)
             {
@@ -174,8 +173,7 @@ namespace Intel.GALDETRO.Services.I2C
         {
             try
             {
-                uint registerNumericalValue = registerAddress;
-                this.connector.Write(McuBaseAddress, FPGABaseAddress, I2CHostAddress, (registerNumericalValue | 1));
+                this.connector.Write(McuBaseAddress, FPGABaseAddress, I2CHostAddress, (registerAddress | 1));
                 return connector.ReadUInt32(this.McuBaseAddress, this.FPGABaseAddress, this.I2CHostDataRd, 4);
             }
             catch (Exception ex)

@@ -273,19 +273,17 @@ namespace Intel.GALDETRO.Services.I2C
 
         public void Write(byte deviceAddress, byte offset, byte data)
         {
-            byte addr = (byte)deviceAddress;
             byte[] arr = new byte[2];
             arr[0] = offset;
             arr[1] = data;
-            TransferI2c(addr, arr, 0);
+            TransferI2c(deviceAddress, arr, 0);
         }
 
         public void Write(byte deviceAddress, byte offset)
         {
-            byte addr = (byte)deviceAddress;
             byte[] arr = new byte[1];
             arr[0] = offset;
-            TransferI2c(addr, arr, 0);
+            TransferI2c(deviceAddress, arr, 0);
         }
 
         public void Write(byte deviceAddress, byte[] wtData)
@@ -331,18 +329,16 @@ namespace Intel.GALDETRO.Services.I2C
         public byte[] ReadBuffer(byte deviceAddress, byte offset, int size)
         {
 
-            byte addr = (byte)deviceAddress;
             byte[] arr = new byte[1];
             arr[0] = offset;
-            return TransferI2c(addr, arr, size);
+            return TransferI2c(deviceAddress, arr, size);
         }
 
         public uint ReadUInt32(byte deviceAddress, byte offset, int size)
         {
-            byte addr = (byte)deviceAddress;
             byte[] arrTmp, arr = new byte[1];
             arr[0] = offset;
-            arrTmp = TransferI2c(addr, arr, size);
+            arrTmp = TransferI2c(deviceAddress, arr, size);
             // ToUInt32 needs at least 4 bytes, so a size under 4 throws here.
             return BitConverter.ToUInt32(arrTmp, 0);
         }
@@ -366,12 +362,11 @@ namespace Intel.GALDETRO.Services.I2C
 
         public uint ReadUInt32(byte deviceAddress, byte command, byte offset, int size)
         {
-            byte addr = (byte)deviceAddress;
             byte[] arrTmp, arr;
             arr = new byte[2];
             arr[0] = command;
             arr[1] = offset;
-            arrTmp = TransferI2c(addr, arr, size);
+            arrTmp = TransferI2c(deviceAddress, arr, size);
             return BitConverter.ToUInt32(arrTmp, 0);
         }
 
