@@ -56,13 +56,13 @@ namespace Intel.GALDETRO.Services.I2C
             try
             {
 
-                uint temp = 0;
+                uint bytesRead = 0;
                 byte[] retArr = new byte[length];
                 // The address is taken as already shifted, with bit 0 clear for write; bit 0 is
                 // set to form the read address, so 0xA0 writes and 0xA1 reads.
                 byte addrW = addr;
                 byte addrR = (byte)(addr | 0x01);
-                uint loop = 0;
+                uint statusByteCount = 0;
                 uint bytes = 0;
                 //Purge all device commands
                 portb.DeviceHandler.GetRxBytesAvailable(ref bytes);
@@ -70,16 +70,16 @@ namespace Intel.GALDETRO.Services.I2C
                 // below, so they are drained first.
                 if (bytes > 0)
                 {
-                    portb.DeviceHandler.Read(portb.byInputBuffer, bytes, ref temp);
+                    portb.DeviceHandler.Read(portb.byInputBuffer, bytes, ref bytesRead);
                 }
 
                 portb.SendStart();
 
                 if (reg.Length > 0)
                 {
-                    // loop counts the bytes sent with an ACK check; each is assumed to leave one
-                    // status byte ahead of the data in the reply.
-                    loop++;
+                    // statusByteCount counts the bytes sent with an ACK check; each is assumed to
+                    // leave one status byte ahead of the data in the reply.
+                    statusByteCount++;
                     if (!portb.SendByteAndCheckACK(addrW))
                     {
                         // Stop is queued and flushed so the bus is released before the error is
@@ -92,7 +92,7 @@ namespace Intel.GALDETRO.Services.I2C
                     }
                     for (int i = 0; i < reg.Length; i++)
                     {
-                        loop++;
+                        statusByteCount++;
                         if (!portb.SendByteAndCheckACK(reg[i]))
                         {
                             portb.SendStop();
@@ -112,7 +112,7 @@ namespace Intel.GALDETRO.Services.I2C
                 }
                 if (length > 0)
                 {
-                    loop++;
+                    statusByteCount++;
 
                     if (!portb.SendByteAndCheckACK(addrR))
                     {
@@ -140,12 +140,12 @@ namespace Intel.GALDETRO.Services.I2C
                 }
                 portb.SendStop();
                 portb.SendCommandToDevice();
-                // The reply holds loop status bytes, then the data; with 2 reg bytes and 4 to
-                // read, loop is 4 and arr holds 8 bytes, with data at index 4.
-                byte[] arr = new byte[loop + length];
-                portb.DeviceHandler.Read(ref arr, loop + (uint)(length), ref temp);
+                // The reply holds statusByteCount status bytes, then the data; with 2 reg bytes
+                // and 4 to read, statusByteCount is 4 and arr holds 8 bytes, with data at index 4.
+                byte[] arr = new byte[statusByteCount + length];
+                portb.DeviceHandler.Read(ref arr, statusByteCount + (uint)(length), ref bytesRead);
                 // A reply shorter than the status bytes and data asked for is a failure.
-                if (temp < loop + length)
+                if (bytesRead < statusByteCount + length)
                 {
                     throw new Exception("Read command failed. TransferI2c function");
                 }
@@ -156,7 +156,7 @@ namespace Intel.GALDETRO.Services.I2C
                     {
                         // Bytes from GetDataAck and GetDataNack are replaced with the copies taken
                         // from the reply block.
-                        retArr[i] = arr[loop + i];
+                        retArr[i] = arr[statusByteCount + i];
                     }
                 }
 
